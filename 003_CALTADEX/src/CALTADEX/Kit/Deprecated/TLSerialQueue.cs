@@ -1,0 +1,49 @@
+using System;
+using System.Collections.Concurrent;
+using System.Threading.Tasks;
+
+namespace CALTADEX.Kit.Deprecated
+{
+    /// <summary>
+    /// A threaded queue of requests - ie. a queue that dispatches on a thread serially, until the queue is free again.
+    /// </summary>
+    public class TLSerialQueue
+    {
+        /// <summary>
+        /// Actions run one at a time, in order, on the thread given to the constructor.
+        /// </summary>
+        private ConcurrentQueue<Action> _q;
+        private Task _process;
+        private TLThread _thread;
+
+        public TLSerialQueue(TLThread thread)
+        {
+            _q = new ConcurrentQueue<Action>();
+            _thread = thread;
+        }
+
+        public void enqueue(Action action)
+        {
+            _q.Enqueue(action);
+            start();
+        }
+
+        private void start()
+        {
+            // A new run is only started when there is none or the last one has finished; statuses
+            // after WaitingForChildrenToComplete are RanToCompletion, Canceled and Faulted.
+            if (_process == null ||
+                _process.Status > (System.Threading.Tasks.TaskStatus.WaitingForChildrenToComplete))
+                _process = _thread.DispatchAsync(() =>
+                {
+                    // Drains everything queued, including items added while the loop runs. An
+                    // action that throws faults the run and ends the loop early.
+                    while (_q.TryDequeue(out var action))
+                    {
+                        action();
+                    }
+                    _process = null;
+                });
+        }
+    }
+}
