@@ -246,4 +246,57 @@ namespace CALTADEX.ImageKit
 			SetPixelValueXY(Math.Abs(value) < double.Epsilon ? false : true,x,y);
 		}
 	}
+	/// <summary>
+	/// The 16-bit grey image. bitDepth (8 for an 8-bit source) sets the top value a pixel can take.
+	/// </summary>
+	public sealed class ImageMemory : ImageMemoryInteger<ushort> {
+		readonly int bitDepth;
+		public ImageMemory(int w,int h,int bitDepth = 16) : base(w,h,(ushort)0) {
+			this.bitDepth = bitDepth;
+		}
+
+		ImageMemory(ImageMemory sourceImage) : base(sourceImage) {
+			bitDepth = sourceImage.bitDepth;
+			CopyTagsFrom(sourceImage);
+		}
+
+		public ushort MaximumPossiblePixelValue {
+			get {return (ushort)((1 << bitDepth) - 1);}
+		}
+
+		internal override ImageMemoryX<ushort> Clone() {
+			return new ImageMemory(this);
+		}
+
+		internal override double GetPixelValueDouble(int x,int y) {
+			return GetPixelValueS(x,y);
+		}
+
+		internal override void SetPixelValueDouble(double value, int x, int y) {
+			SetPixelValueXY((ushort)Math.Max(0,Math.Min(MaximumPossiblePixelValue,Math.Round(value))),x,y);
+		}
+	}
+
+	/// <summary>
+	/// The 8-bit grey image, used as a drawing mask.
+	/// </summary>
+	public sealed class ImageMemory8 : ImageMemoryInteger<byte> {
+		public ImageMemory8(int w,int h) : base(w,h,(byte)0) {
+		}
+
+		ImageMemory8(ImageMemory8 sourceImage) : base(sourceImage) {
+		}
+
+		internal override ImageMemoryX<byte> Clone() {
+			return new ImageMemory8(this);
+		}
+
+		internal override double GetPixelValueDouble(int x,int y) {
+			return GetPixelValueS(x,y);
+		}
+
+		internal override void SetPixelValueDouble(double value, int x, int y) {
+			SetPixelValueXY((byte)Math.Max(0,Math.Min(255,Math.Round(value))),x,y);
+		}
+	}
 }
