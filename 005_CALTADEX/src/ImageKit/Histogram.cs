@@ -16,7 +16,6 @@ namespace CALTADEX.ImageKit {
 				var line = image.ImageRow(row);
 				foreach (var v in line)
 					values[(int)v] ++;
-				totalValues += line.Length;
 			}
 		}
 
@@ -35,13 +34,22 @@ namespace CALTADEX.ImageKit {
 		}
 
 		public int[] values {get; private set;}
-		long totalValues;
+
+		/// <summary>
+		/// The intensity-weighted volume, each bin n weighing count*max(1,n), taken from the bins
+		/// so that it holds for reduced histograms too.
+		/// </summary>
+		double totalValues {
+			get {
+				var total = 0.0;
+				for (var n = 0; n < values.Length; n++)
+					total += ((double)values[n])*Math.Max(1,n);
+				return total;
+			}
+		}
 
 		public void Add(UInt16 value) {
 			Interlocked.Increment(ref values[(int)value]);
-			// Adds the value itself, not 1, so totalValues is an intensity-weighted total here,
-			// while the image constructor adds pixel counts.
-			Interlocked.Add(ref totalValues,value);
 		}
 
 		/// <summary>
@@ -49,12 +57,13 @@ namespace CALTADEX.ImageKit {
 		/// bin before the threshold is crossed, or fallback when nothing has been recorded.
 		/// </summary>
 		public int ValueForVolumePercentile(double percentile, int fallback) {
-			if (totalValues == 0)
+			var total = totalValues;
+			if (total == 0)
 				return fallback;
 			var runningTotal = 0.0;
 			for (var n = 0; n < values.Length; n++) {
 				runningTotal += ((double)values[n])*Math.Max(1,n);
-				if ((runningTotal/totalValues)*100.0 > percentile)
+				if ((runningTotal/total)*100.0 > percentile)
 					return Math.Max(0,n - 1);
 			}
 			return values.Length - 1;

@@ -24,7 +24,8 @@ namespace CALTADEX.ImageKit
 		}
 		readonly ImageTags tags = new ImageTags();
 		protected ImageMemoryX(int width,int height,bool allocateAll) {
-			bytesPerPixel = Marshal.SizeOf(typeof(T));
+			// A bool array element is one byte, though Marshal.SizeOf(bool) is 4.
+			bytesPerPixel = typeof(T) == typeof(bool) ? sizeof(bool) : Marshal.SizeOf(typeof(T));
 			pixelWidth = width;
 			pixelHeight = height;
 			stride = bytesPerPixel * pixelWidth;

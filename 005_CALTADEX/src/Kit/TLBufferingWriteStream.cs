@@ -14,10 +14,14 @@ namespace CALTADEX.Kit
         public override void Close()
         {
             // GetBuffer can be larger than the written data, so only Length bytes are copied
-            // before the callback receives them.
-            var dst = new byte[this.Length];
-            Array.Copy(GetBuffer(), dst, this.Length);
-            _onclose(dst);
+            // before the callback receives them. Only the first Close delivers them: a closed
+            // stream has no Length.
+            if (CanRead)
+            {
+                var dst = new byte[this.Length];
+                Array.Copy(GetBuffer(), dst, this.Length);
+                _onclose(dst);
+            }
             base.Close();
         }
     }

@@ -231,7 +231,7 @@ namespace CALTADEX.Kit
 
         /// <summary>
         /// An Integer or Real holding no value prints as an empty string, because a nullable with
-        /// no value prints empty; integer(5) prints "5".
+        /// no value prints empty, and so does the null value; integer(5) prints "5".
         /// </summary>
         public override string ToString() {
             switch (_kind) {
@@ -240,7 +240,7 @@ namespace CALTADEX.Kit
             case Kind.String: return stringValue;
             case Kind.Bool: return boolValue.ToString();
             case Kind.Color: return colorValue.Value.HTMLString();
-            default: return value.ToString();
+            default: return value == null ? "" : value.ToString();
             }
         }
 

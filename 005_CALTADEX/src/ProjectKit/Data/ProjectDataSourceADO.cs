@@ -165,9 +165,11 @@ namespace CALTADEX.ProjectKit.Data {
 		}
 
 		public void deleteItem(int itemid) {
-			// Builds the pattern "<id>.%", which matches every file of the item. It does not touch
-			// entries already in the buffer.
+			// Builds the pattern "<id>.%", which matches every file of the item. Buffered entries of
+			// the item are dropped too, so a pending write does not come back at flush.
 			string itemName = this.itemName(itemid, "%");
+			foreach (var key in _buffer.Keys.Where(k => k.StartsWith(this.itemName(itemid, ""))).ToArray())
+				_buffer.Remove(key);
 			using (DbConnection conn = connect()) {
 				using (DbCommand command = conn.CreateCommand()) {
 					command.CommandText = string.Format("DELETE FROM {0} WHERE {1} LIKE @itemName;", tablename, col_name);

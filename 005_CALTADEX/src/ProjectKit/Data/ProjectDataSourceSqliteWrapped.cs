@@ -86,7 +86,7 @@ namespace CALTADEX.ProjectKit.Data {
 		/// <summary>
 		/// Deletes all data stored for the item with the identifier specified
 		/// </summary>
-		public void deleteItem(int itemid) { _ds.deleteItem(itemid); }
+		public void deleteItem(int itemid) { isModified = true; _ds.deleteItem(itemid); }
 
 
 

@@ -119,11 +119,10 @@ namespace CALTADEX.ProjectKit.Data {
 
 
 			// A local function that captures itemDefaults, so it sees the replacement TLDict
-			// assigned below. When an id has no entry, it returns a new dict that is not stored,
-			// so values written into it are lost.
+			// assigned below. When an id has no entry, a new dict is stored under it.
 			TLDict itemDefaultsNodeForItemID(int itemid) {
 				string ch = itemid.ToString();
-				return (itemDefaults[ch] as TLDict) ?? new TLDict();
+				return ((TLDict)itemDefaults).sub(ch);
 			}
 
 			//quick fix for blanking out itemdefaults (a previous version had a bug)
