@@ -106,13 +106,19 @@ namespace CALTADEX.UIKit {
 			
 			try {
 				// GDI+ stores 24bpp pixels in B, G, R byte order and pads each row to Stride, so
-				// rows are copied one at a time; the channel order is not swapped.
+				// rows are copied one at a time, each pixel turned from R, G, B into B, G, R.
 				var b = new System.Drawing.Bitmap(outw, outh, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
 				var data = b.LockBits(new System.Drawing.Rectangle(0, 0, outw, outh), System.Drawing.Imaging.ImageLockMode.WriteOnly, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
 				
 				var rowBytes = outw * 3;
+				var bgr = new byte[rowBytes];
 				for (var row = 0; row < outh; row ++) {
-					System.Runtime.InteropServices.Marshal.Copy(br.rgb_bytes, row * rowBytes, data.Scan0 + row * data.Stride, rowBytes);
+					for (var i = 0; i < rowBytes; i += 3) {
+						bgr[i] = br.rgb_bytes[row * rowBytes + i + 2];
+						bgr[i + 1] = br.rgb_bytes[row * rowBytes + i + 1];
+						bgr[i + 2] = br.rgb_bytes[row * rowBytes + i];
+					}
+					System.Runtime.InteropServices.Marshal.Copy(bgr, 0, data.Scan0 + row * data.Stride, rowBytes);
 				}
 				b.UnlockBits(data);
 				
@@ -140,7 +146,7 @@ namespace CALTADEX.UIKit {
 	}
 	
 	public static partial class ImageMemoryRenderer {
-		internal static BitmapSource
+		public static BitmapSource
 		bitmapSource (ImageMemory img) {
 			return bitmapSource(img.Width, img.Height, new [] { new imageComponent_t() {
 				imageMemory = img,
