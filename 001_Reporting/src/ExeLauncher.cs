@@ -24,7 +24,11 @@ namespace Reporting
       {
         // Starting the process this way goes through the shell, which is what lets a .lnk path
         // found by ToLink be launched.
-        Process newProcess = new Process { StartInfo = new ProcessStartInfo(exe, arguments) };
+        // Mono 6 on Linux no longer hands a document to the desktop's opener, so there a file that
+        // is not a program is given to xdg-open directly.
+        Process newProcess = Environment.OSVersion.Platform == PlatformID.Unix && Path.GetExtension(exe) != ".exe"
+          ? new Process { StartInfo = new ProcessStartInfo("xdg-open", "\"" + exe + "\" " + arguments) }
+          : new Process { StartInfo = new ProcessStartInfo(exe, arguments) };
         newProcess.Start();
         return newProcess;
       }

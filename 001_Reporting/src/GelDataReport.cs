@@ -43,7 +43,7 @@ namespace Reporting
                 Path.GetFileNameWithoutExtension(reportParams.ExperimentFileName));
             outputFilename = DataReport.numberedFilename(Path.Combine(
                 Path.GetDirectoryName(reportParams.ExperimentFileName), outputFilename));
-            report.Publish(outputFilename, Siberix.Report.FileFormat.PDF);
+            report.Publish(outputFilename, Siberix.Report.FileFormat.Pdf);
 
             return outputFilename;
         }
@@ -188,7 +188,7 @@ namespace Reporting
                 }
                 if (reportParams.ApprovedUserName != null)
                 {
-                    DataReport.AddGridRow(summaryGrid, "Currenly Worked On By:", reportParams.ApprovedUserName);
+                    DataReport.AddGridRow(summaryGrid, "Currently Worked On By:", reportParams.ApprovedUserName);
                 }
                 DataReport.AddGridRow(summaryGrid, "Approval Status:", "Unapproved");
             }

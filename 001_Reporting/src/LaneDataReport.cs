@@ -191,7 +191,7 @@ namespace Reporting
             IGroup group = section.AddGroup();
 
             // Set alignment
-            group.Alignment.Horizontal = Alignment.Centre;
+            group.Alignment.Horizontal = Alignment.Center;
 
             // Add images to the group
             group.AddImage(image);
@@ -415,7 +415,7 @@ namespace Reporting
                                     // null.
                                     if (firstNote && alignment != null)
                                     {
-                                        AddGridRow(summaryGrid, "General Notes:", alignment);
+                                        AddGridRow(summaryGelGrid, "General Notes:", alignment);
                                     }
 
                                     firstNote = false;
@@ -830,12 +830,9 @@ namespace Reporting
 
                             minSlope = GetElementValue(reader);
 
-                            // A minimum slope of "65535" marks manual detection. After that,
-                            // automatic stays false for every later channel in this lane.
-                            if (minSlope == "65535")
-                            {
-                                automatic = false;
-                            }
+                            // A minimum slope of "65535" marks manual detection for this
+                            // channel only.
+                            automatic = minSlope != "65535";
 
                             if (automatic)
                             {

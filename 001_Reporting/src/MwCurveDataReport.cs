@@ -270,7 +270,7 @@ namespace Reporting {
                                 }
                                 if (reportParams.ApprovedUserName != null)
                                 {
-                                    AddGridRow(summaryGrid, "Currenly Worked On By:", reportParams.ApprovedUserName);
+                                    AddGridRow(summaryGrid, "Currently Worked On By:", reportParams.ApprovedUserName);
                                 }
                                 AddGridRow(summaryGrid, "Approval Status:", "Unapproved");
                             }
