@@ -12,7 +12,11 @@ namespace CALTADEX.Tests
         [Fact]
         public void AppDefaultsSaveAndLoadThroughXml()
         {
-            var app = "CALTADEX.Tests." + Guid.NewGuid().ToString("N");
+            // the test's own defaults folder, not the user's
+            var userDefaults = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            var scratch = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", scratch);
+            var app = "CALTADEX.Tests";
             var d = new TLDict();
             d["interp"] = 2;
             d["name"] = "gel <1>";
@@ -20,13 +24,15 @@ namespace CALTADEX.Tests
             d.sub("itemdefaults").sub("12")["rp.lo"] = 0.25;
             TLDefaultsDict.saveAppDefaults(d, app);
             var back = TLDefaultsDict.loadAppDefaults(app);
-            Directory.Delete(OS.localApplicationDefaults(app), true);
+            var empty = TLDefaultsDict.loadAppDefaults(app + ".none");
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", userDefaults);
+            Directory.Delete(scratch, true);
 
             Assert.Equal(2, (int)back["interp"]);
             Assert.Equal("gel <1>", back["name"]);
             Assert.Equal(Coloris.cyan, back["colour"]);
             Assert.Equal(0.25, back.sub("itemdefaults").sub("12")["rp.lo"]);
-            Assert.Equal(0, TLDefaultsDict.loadAppDefaults(app + ".none").count);
+            Assert.Equal(0, empty.count);
         }
 
         [Fact]

@@ -57,21 +57,40 @@ namespace CALTADEX.ImageKit {
 			}
 		}
 
+		/// <summary>
+		/// Grey is the luminance of the colour planes.
+		/// </summary>
 		static ImageMemory readBitmap(string filename) {
+			var rgb = readRGB(filename);
+			var img = new ImageMemory(rgb[0].Width,rgb[0].Height,8);
+			for (var y = 0; y < img.Height; y++) {
+				ushort[] r = rgb[0].ImageRow(y), g = rgb[1].ImageRow(y), b = rgb[2].ImageRow(y), row = img.ImageRow(y);
+				for (var x = 0; x < row.Length; x++)
+					row[x] = (ushort)((r[x] * 299 + g[x] * 587 + b[x] * 114 + 500) / 1000);
+			}
+			return img;
+		}
+
+		/// <summary>
+		/// The red, green and blue planes, 8 bits each, of an image file System.Drawing opens.
+		/// </summary>
+		public static ImageMemory[] readRGB(string filename) {
 			using (var bmp = new Bitmap(filename)) {
 				int w = bmp.Width, h = bmp.Height;
-				var img = new ImageMemory(w,h,8);
+				var planes = new[] { new ImageMemory(w,h,8), new ImageMemory(w,h,8), new ImageMemory(w,h,8) };
 				var data = bmp.LockBits(new Rectangle(0,0,w,h),ImageLockMode.ReadOnly,PixelFormat.Format24bppRgb);
 				var line = new byte[w * 3];
 				for (var y = 0; y < h; y++) {
 					Marshal.Copy(data.Scan0 + y * data.Stride,line,0,line.Length);
-					var row = img.ImageRow(y);
-					// 24bpp rows run B, G, R; grey is the luminance.
-					for (var x = 0; x < w; x++)
-						row[x] = (ushort)((line[x * 3 + 2] * 299 + line[x * 3 + 1] * 587 + line[x * 3] * 114 + 500) / 1000);
+					// 24bpp rows run B, G, R.
+					for (var c = 0; c < 3; c++) {
+						var row = planes[c].ImageRow(y);
+						for (var x = 0; x < w; x++)
+							row[x] = line[x * 3 + 2 - c];
+					}
 				}
 				bmp.UnlockBits(data);
-				return img;
+				return planes;
 			}
 		}
 
@@ -79,31 +98,44 @@ namespace CALTADEX.ImageKit {
 		/// Writes a grey TIFF, 16 bits unless the image tops out at 8, with the image's tags.
 		/// </summary>
 		public static void write(ImageMemory img,string filename) {
+			write(new[] { img },filename);
+		}
+
+		/// <summary>
+		/// Writes a TIFF of one grey page per plane; read gives the first.
+		/// </summary>
+		public static void write(ImageMemory[] planes,string filename) {
 			using (var tif = Tiff.Open(filename,"w")) {
 				if (tif == null)
 					throw new IOException("Cannot write TIFF " + filename);
-				var bits = img.MaximumPossiblePixelValue > 255 ? 16 : 8;
-				tif.SetField(TiffTag.IMAGEWIDTH,img.Width);
-				tif.SetField(TiffTag.IMAGELENGTH,img.Height);
-				tif.SetField(TiffTag.BITSPERSAMPLE,bits);
-				tif.SetField(TiffTag.SAMPLESPERPIXEL,1);
-				tif.SetField(TiffTag.PHOTOMETRIC,Photometric.MINISBLACK);
-				tif.SetField(TiffTag.PLANARCONFIG,PlanarConfig.CONTIG);
-				tif.SetField(TiffTag.ROWSPERSTRIP,img.Height);
-				foreach (var tag in img.Tags)
-					tif.SetField((TiffTag)tag.Key,tag.Value);
-
-				var buffer = new byte[img.Width * bits / 8];
-				for (var y = 0; y < img.Height; y++) {
-					var row = img.ImageRow(y);
-					if (bits == 16)
-						Buffer.BlockCopy(row,0,buffer,0,buffer.Length);
-					else
-						for (var x = 0; x < row.Length; x++)
-							buffer[x] = (byte)row[x];
-					tif.WriteScanline(buffer,y);
-				}
+				foreach (var img in planes)
+					writePage(tif,img);
 			}
+		}
+
+		static void writePage(Tiff tif,ImageMemory img) {
+			var bits = img.MaximumPossiblePixelValue > 255 ? 16 : 8;
+			tif.SetField(TiffTag.IMAGEWIDTH,img.Width);
+			tif.SetField(TiffTag.IMAGELENGTH,img.Height);
+			tif.SetField(TiffTag.BITSPERSAMPLE,bits);
+			tif.SetField(TiffTag.SAMPLESPERPIXEL,1);
+			tif.SetField(TiffTag.PHOTOMETRIC,Photometric.MINISBLACK);
+			tif.SetField(TiffTag.PLANARCONFIG,PlanarConfig.CONTIG);
+			tif.SetField(TiffTag.ROWSPERSTRIP,img.Height);
+			foreach (var tag in img.Tags)
+				tif.SetField((TiffTag)tag.Key,tag.Value);
+
+			var buffer = new byte[img.Width * bits / 8];
+			for (var y = 0; y < img.Height; y++) {
+				var row = img.ImageRow(y);
+				if (bits == 16)
+					Buffer.BlockCopy(row,0,buffer,0,buffer.Length);
+				else
+					for (var x = 0; x < row.Length; x++)
+						buffer[x] = (byte)row[x];
+				tif.WriteScanline(buffer,y);
+			}
+			tif.WriteDirectory();
 		}
 	}
 }

@@ -146,7 +146,7 @@ namespace CALTADEX.UIKit {
 	}
 	
 	public static partial class ImageMemoryRenderer {
-		public static BitmapSource
+		internal static BitmapSource
 		bitmapSource (ImageMemory img) {
 			return bitmapSource(img.Width, img.Height, new [] { new imageComponent_t() {
 				imageMemory = img,
@@ -155,7 +155,7 @@ namespace CALTADEX.UIKit {
 			}});
 		}
 	
-		internal static BitmapSource
+		public static BitmapSource
 		bitmapSource (int w, int h, IEnumerable<imageComponent_t> components) {
 			var outbuf = bitmapRender(w, h, components);
 			
