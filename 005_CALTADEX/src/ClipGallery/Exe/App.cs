@@ -85,8 +85,12 @@ namespace CALTADEX.ClipGallery.Exe
                     }
                     else 
                     {
-                        // maybe argument is a folder path
-                        var xmlpath = System.IO.Path.Combine(arg, "index.xml");
+                        // maybe argument is a folder path: a gallery's index, or the old one
+                        var xmlpath = System.IO.Path.Combine(arg, CALTADEX.ClipGallery.Serializers.FileSystem.XMLFILENAME);
+                        if (!System.IO.File.Exists(xmlpath))
+                        {
+                            xmlpath = System.IO.Path.Combine(arg, "index.xml");
+                        }
                         if (System.IO.File.Exists(xmlpath))
                         {
                             Open(xmlpath);
