@@ -1,0 +1,6 @@
+namespace NewControlCentre
+{
+    public partial class App : System.Windows.Application
+    {
+    }
+}
