@@ -104,5 +104,21 @@ namespace CALTADEX.Tests
             Assert.True(File.Exists(Path.Combine(dir, "index.xml.deprecated")));
             Assert.True(File.Exists(Path.Combine(dir, FileSystem.XMLFILENAME)));
         }
+
+        [Fact]
+        public void IndexEntriesThatDoNotParseAreSkippedAndIdsStayInTheFolder()
+        {
+            new XElement("Clips",
+                new XElement("IMG", new XAttribute("id", "a"), new XAttribute("created", "2020-01-01"), new XAttribute("title", "kept"), new XAttribute("ext", "png")),
+                new XElement("IMG", new XAttribute("id", "b"), new XAttribute("title", "no date"), new XAttribute("ext", "png"))
+            ).Save(Path.Combine(dir, FileSystem.XMLFILENAME));
+            var g = Open(dir);
+            Assert.Equal(new[] { "kept" }, g.Items.Select(c => c.Title));
+
+            var outside = g.MakeClipItem("x", "png", "IMG");
+            outside.Id = "../escaped";
+            Assert.Throws<UnauthorizedAccessException>(() => g.Add(outside, new MemoryStream(new byte[] { 1 })));
+            Assert.False(File.Exists(Path.Combine(Path.GetDirectoryName(dir), "escaped.png")));
+        }
     }
 }

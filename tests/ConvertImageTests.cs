@@ -29,15 +29,21 @@ namespace CALTADEX.Tests
             Directory.Delete(dir, true);
         }
 
+        static int Run(string arguments)
+        {
+            var exe = Path.Combine(Path.GetDirectoryName(typeof(ConverterConfig).Assembly.Location), "ConvertImage.exe");
+            using (var p = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" {arguments}") { UseShellExecute = false, RedirectStandardError = true }))
+            {
+                p.StandardError.ReadToEnd();
+                p.WaitForExit();
+                return p.ExitCode;
+            }
+        }
+
         string Convert(string input)
         {
             var output = input + ".preview.tif";
-            var exe = Path.Combine(Path.GetDirectoryName(typeof(ConverterConfig).Assembly.Location), "ConvertImage.exe");
-            using (var p = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" \"{input}\" \"{output}\" \"-1\"") { UseShellExecute = false }))
-            {
-                p.WaitForExit();
-                Assert.Equal(0, p.ExitCode);
-            }
+            Assert.Equal(0, Run($"\"{input}\" \"{output}\" \"-1\""));
             return output;
         }
 
@@ -96,6 +102,16 @@ namespace CALTADEX.Tests
             Assert.Equal(200, ImageIO.read(planes).GetPixelValueS(1, 1));
             using (var tif = Tiff.Open(planes, "r"))
                 Assert.Equal(3, tif.NumberOfDirectories());
+        }
+
+        [Fact]
+        public void UsageAndUnreadableInputFailWithoutOutput()
+        {
+            var text = Path.Combine(dir, "notes.txt");
+            File.WriteAllText(text, "not an image");
+            Assert.Equal(1, Run(""));
+            Assert.Equal(2, Run($"\"{text}\" \"{text}.preview.tif\" -1"));
+            Assert.False(File.Exists(text + ".preview.tif"));
         }
     }
 }

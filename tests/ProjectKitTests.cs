@@ -111,5 +111,23 @@ namespace CALTADEX.Tests
             File.Delete(file);
             File.Delete(Path.ChangeExtension(file, ".bak"));
         }
+
+        [Fact]
+        public void RemovingAnItemRemovesItsChildrenAndExplicitIdsAreNotReused()
+        {
+            var file = SqliteProjectFile.createInTemp();
+            var project = SqliteProjectFile.open(file);
+            var gel = project.newItem("img");
+            var lane = project.newItem("lane");
+            var other = project.newItem("img");
+            project.addRelation(gel, lane);
+            Assert.Throws<System.NotSupportedException>(() => project.addItem(new ProjectItem(project, other.id, "img", null)));
+
+            project.removeItem(gel);
+            Assert.Equal(new[] { other }, project.items);
+            Assert.Empty(project.relations);
+            ((ProjectDataSourceSqliteWrapped)project.dataSource).close();
+            File.Delete(file);
+        }
     }
 }

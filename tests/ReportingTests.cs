@@ -159,5 +159,19 @@ namespace CALTADEX.Tests
             File.WriteAllText(Path.Combine(dir, "exp_Gel-1.pdf"), "");
             Assert.Equal(Path.Combine(dir, "exp_Gel-2.pdf"), new GelDataReport(p, logo).CreateReport());
         }
+
+        [Fact]
+        public void ArgumentsFileWithoutListsOrImageGivesEmptyListsAndNoImage()
+        {
+            var args = Path.Combine(dir, "args.txt");
+            File.WriteAllLines(args, new[] { "# comment", "ReportType=MW Report", "Unknown=1", "LaneNumber=3" });
+            var p = new ReportParameters(args);
+            p.ParseParameters();
+            Assert.Equal("MW Report", p.ReportType);
+            Assert.Equal(3, p.LaneNumber);
+            Assert.Empty(p.BitmapFileNames);
+            Assert.Empty(p.LaneTableColumns);
+            Assert.Null(p.ImageBitmapFileName);
+        }
     }
 }
