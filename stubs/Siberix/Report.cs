@@ -274,8 +274,8 @@ namespace Siberix.Report
             setup.FooterDistance = Unit.FromPoint(PageSpacings.Bottom);
 
             // What repeats is drawn on every page; the rest on the first page only.
-            var repeating = headers.Any(h => !h.Repeat) || stationeries.Any(t => !t.Repeat);
-            setup.DifferentFirstPageHeaderFooter = repeating;
+            var firstPageOnly = headers.Any(h => !h.Repeat) || stationeries.Any(t => !t.Repeat);
+            setup.DifferentFirstPageHeaderFooter = firstPageOnly;
             var y = PageSpacings.Top;
             foreach (var h in headers)
             {
@@ -554,18 +554,9 @@ namespace Siberix.Report.Grid
     }
 
     /// <summary>The heading row of a grid; with Repeat it is drawn again at the top of each page.</summary>
-    public class GridHeader : IRow
+    public class GridHeader : GridRow
     {
-        internal readonly List<GridCell> Cells = new List<GridCell>();
-
         public bool Repeat { get; set; }
-
-        public ICell AddCell()
-        {
-            var c = new GridCell();
-            Cells.Add(c);
-            return c;
-        }
     }
 
     class GridCell : ICell
@@ -608,7 +599,7 @@ namespace Siberix.Report.Grid
         }
     }
 
-    class GridRow : IRow
+    public class GridRow : IRow
     {
         internal readonly List<GridCell> Cells = new List<GridCell>();
 
