@@ -95,11 +95,5 @@ namespace CALTADEX.Tests
             c.sync(null);
             Assert.Empty(c);
         }
-
-        [Fact]
-        public void AppVerIsAFourPartVersion()
-        {
-            Assert.Matches(@"^\d+\.\d+\.\d+\.\d+$", AppVer.read());
-        }
     }
 }

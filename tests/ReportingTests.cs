@@ -22,9 +22,9 @@ namespace CALTADEX.Tests
             Directory.Delete(dir, true);
         }
 
-        static string Band(int number, double volume, string slope = null) =>
+        static string Band(int number, double volume, bool calibrated = true) =>
             $"<Band><Number>{number}</Number><PixelPosition>{number * 10}</PixelPosition><Rf>0.{number}</Rf><RawVolume>{volume}</RawVolume>" +
-            $"<CalibratedVolume>{volume * 2}</CalibratedVolume><CalibrationCurve>curveA</CalibrationCurve><MolecularSize>{40 + number}</MolecularSize>" +
+            $"<CalibratedVolume>{(calibrated ? volume * 2 : -1)}</CalibratedVolume><CalibrationCurve>{(calibrated ? "curveA" : "-1")}</CalibrationCurve><MolecularSize>{40 + number}</MolecularSize>" +
             $"<MolecularSizeFromCurve>{41.5 + number}</MolecularSizeFromCurve><MatchEdited>False</MatchEdited></Band>";
 
         static string Channel(string slope, params string[] bands) =>
@@ -40,9 +40,9 @@ namespace CALTADEX.Tests
             "<ReportNotes>General note</ReportNotes><ReferenceLane/>" + Lane(9, Channel("3", Band(1, 99))) +
             Lane(1, Channel("3", Band(1, 10.25), Band(2, 4.5))) + Lane(2, Channel("3", Band(1, 7))) + "</Experiment>";
 
-        /// <summary> One lane of two channels; the first channel's bands were marked by hand. </summary>
+        /// <summary> One lane of two channels; the first channel's bands were marked by hand, its second is uncalibrated. </summary>
         static readonly string twoChannels = "<Experiment><NumberOfChannels>2</NumberOfChannels><BaseName>scan</BaseName>" +
-            Lane(1, Channel("65535", Band(1, 5)), Channel("3", Band(1, 6), Band(2, 8))) + "</Experiment>";
+            Lane(1, Channel("65535", Band(1, 5), Band(2, 3, calibrated: false)), Channel("3", Band(1, 6), Band(2, 8))) + "</Experiment>";
 
         string Bitmap(string name)
         {
@@ -146,9 +146,10 @@ namespace CALTADEX.Tests
             Assert.Contains("Quantity Calibration Report: scan", text);
             Assert.Matches(@"Approval Status:\s+Approved", text);
             Assert.DoesNotContain("Approved By:", text);
-            Assert.Matches(@"Calibration: Channel 1[\s\S]*Lane 1\s+1\s+5.00\s+10.00\s+curveA", text);
+            Assert.Matches(@"Calibration: Channel 1[\s\S]*Lane 1\s+1\s+5.00\s+10.00\s+curveA\s+Lane 1\s+2\s+3.00\s+-\s+-\s", text);
             Assert.Matches(@"Calibration: Channel 2[\s\S]*Lane 1\s+2\s+8.00\s+16.00\s+curveA", text);
             Assert.Matches(@"Calibration Curve:\s+curveA", text);
+            Assert.DoesNotMatch(@"Calibration Curve:\s+-", text);
         }
 
         [Fact]

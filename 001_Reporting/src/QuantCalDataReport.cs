@@ -145,14 +145,19 @@ namespace Reporting
                     string laneName = (string)lane.Descendants("LaneName").FirstOrDefault() ?? (string)lane.Element("Number");
                     foreach (XElement band in BandsOfChannel(lane, channel))
                     {
+                        // As in LaneDataReport, a curve name of "-1" means no curve and is shown as "-".
                         string curve = (string)band.Element("CalibrationCurve");
+                        if (curve == "-1")
+                        {
+                            curve = "-";
+                        }
                         IRow row = table.AddRow();
                         AddValueLeft(row, laneName);
                         AddValue(row, (string)band.Element("Number"));
                         AddValue(row, Volume(band, "RawVolume"));
                         AddValue(row, Volume(band, "CalibratedVolume"));
                         AddValueLeft(row, curve);
-                        if (!string.IsNullOrEmpty(curve) && !curves.Contains(curve))
+                        if (!string.IsNullOrEmpty(curve) && curve != "-" && !curves.Contains(curve))
                         {
                             curves.Add(curve);
                         }
@@ -185,11 +190,18 @@ namespace Reporting
             }
         }
 
+        /// <summary>
+        /// A volume as LaneDataReport shows it; a calibrated volume of -1 or less is shown as "-".
+        /// </summary>
         private static string Volume(XElement band, string name)
         {
             XElement value = band.Element(name);
-            return value == null ? null
-                : Convert.ToDouble(value.Value, CultureInfo.InvariantCulture).ToString("#0.00", CultureInfo.CurrentCulture);
+            if (value == null)
+            {
+                return null;
+            }
+            double volume = Convert.ToDouble(value.Value, CultureInfo.InvariantCulture);
+            return name == "CalibratedVolume" && volume <= -1 ? "-" : volume.ToString("#0.00", CultureInfo.CurrentCulture);
         }
     }
 }
