@@ -40,11 +40,10 @@ namespace ConvertImage
             ImageMemory[] planes = null;
             if (rgb == rgb_t.YES && ext != ".tif" && ext != ".tiff")
             {
-                var channels = ImageIO.readRGB(filename);
-                // a grey picture stored as colour stays one plane
-                if (channels[0].Intensities.SequenceEqual(channels[1].Intensities) && channels[1].Intensities.SequenceEqual(channels[2].Intensities))
-                    channels = null;
-                planes = channels;
+                planes = ImageIO.readRGB(filename);
+                // a grey picture stored as colour stays one plane, which is its grey
+                if (planes[0].Intensities.SequenceEqual(planes[1].Intensities) && planes[1].Intensities.SequenceEqual(planes[2].Intensities))
+                    planes = new[] { planes[0] };
             }
             planes = planes ?? new[] { ImageIO.read(filename) };
             foreach (var plane in planes)
