@@ -253,37 +253,6 @@ namespace Reporting
     }
 
     /// <summary>
-    /// Add the approval rows to a summary table. When approved with a real user name, the full
-    /// audit block is shown; a "dummy" user name gets only the version and the status. Unapproved
-    /// data shows who is working on it. Other ApprovedValue values add no rows.
-    /// </summary>
-    /// <param name="grid">The summary table</param>
-    protected void AddApprovalRows(IGrid grid)
-    {
-      if (reportParams.ApprovedValue == 2 && reportParams.ApprovedUserName != "dummy")
-      {
-        AddGridRow(grid, "Image Data Version:", reportParams.ApprovedVersion);
-        AddGridRow(grid, "Approval Status:", "Approved");
-        AddGridRow(grid, "Data Creator:", reportParams.CheckInUser);
-        AddGridRow(grid, "Date Created:", reportParams.CheckInDate);
-        AddGridRow(grid, "Approved By:", reportParams.ApprovedUserName);
-        AddGridRow(grid, "Approval Date:", reportParams.ApprovedDate);
-      }
-      else if (reportParams.ApprovedValue == 2 || reportParams.ApprovedValue == 1)
-      {
-        if (reportParams.ApprovedVersion != null)
-        {
-          AddGridRow(grid, "Image Data Version:", reportParams.ApprovedVersion);
-        }
-        if (reportParams.ApprovedValue == 1 && reportParams.ApprovedUserName != null)
-        {
-          AddGridRow(grid, "Currently Worked On By:", reportParams.ApprovedUserName);
-        }
-        AddGridRow(grid, "Approval Status:", reportParams.ApprovedValue == 2 ? "Approved" : "Unapproved");
-      }
-    }
-
-    /// <summary>
     /// Add an empty row to a results table
     /// </summary>
     /// <param name="grid">The values table</param>

@@ -158,7 +158,40 @@ namespace Reporting
             }
 
             // Add approve data
-            AddApprovalRows(summaryGrid);
+            if (reportParams.ApprovedValue == 2)
+            {
+                // The full creator and approval details are shown only when the approving user is
+                // not "dummy". With "dummy", only the version and status are shown.
+                if (reportParams.ApprovedUserName != "dummy")
+                {
+                    DataReport.AddGridRow(summaryGrid, "Image Data Version:", reportParams.ApprovedVersion);
+                    DataReport.AddGridRow(summaryGrid, "Approval Status:", "Approved");
+                    DataReport.AddGridRow(summaryGrid, "Data Creator:", reportParams.CheckInUser);
+                    DataReport.AddGridRow(summaryGrid, "Date Created:", reportParams.CheckInDate);
+                    DataReport.AddGridRow(summaryGrid, "Approved By:", reportParams.ApprovedUserName);
+                    DataReport.AddGridRow(summaryGrid, "Approval Date:", reportParams.ApprovedDate);
+                }
+                else
+                {
+                    if (reportParams.ApprovedVersion != null)
+                    {
+                        DataReport.AddGridRow(summaryGrid, "Image Data Version:", reportParams.ApprovedVersion);
+                    }
+                    DataReport.AddGridRow(summaryGrid, "Approval Status:", "Approved");
+                }
+            }
+            else if (reportParams.ApprovedValue == 1)
+            {
+                if (reportParams.ApprovedVersion != null)
+                {
+                    DataReport.AddGridRow(summaryGrid, "Image Data Version:", reportParams.ApprovedVersion);
+                }
+                if (reportParams.ApprovedUserName != null)
+                {
+                    DataReport.AddGridRow(summaryGrid, "Currently Worked On By:", reportParams.ApprovedUserName);
+                }
+                DataReport.AddGridRow(summaryGrid, "Approval Status:", "Unapproved");
+            }
 
             try
             {

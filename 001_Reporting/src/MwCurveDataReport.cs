@@ -243,7 +243,37 @@ namespace Reporting {
                     switch( reader.Name ) {
                         case "LaneName":
                             AddGridRow(summaryGrid, "Name:", GetElementValue(reader));
-                            AddApprovalRows(summaryGrid);
+                            // When approved with a real user name, the full audit block is shown.
+                            // A "dummy" user name gets only the version and the status.
+                            if (reportParams.ApprovedValue == 2 && reportParams.ApprovedUserName != "dummy")
+                            {
+                                AddGridRow(summaryGrid, "Image Data Version:", reportParams.ApprovedVersion);
+                                AddGridRow(summaryGrid, "Approval Status:", "Approved");
+                                AddGridRow(summaryGrid, "Data Creator:", reportParams.CheckInUser);
+                                AddGridRow(summaryGrid, "Date Created:", reportParams.CheckInDate);
+                                AddGridRow(summaryGrid, "Approved By:", reportParams.ApprovedUserName);
+                                AddGridRow(summaryGrid, "Approval Date:", reportParams.ApprovedDate);
+                            }
+                            else if (reportParams.ApprovedValue == 2)
+                            {
+                                if (reportParams.ApprovedVersion != null)
+                                {
+                                    AddGridRow(summaryGrid, "Image Data Version:", reportParams.ApprovedVersion);
+                                }
+                                AddGridRow(summaryGrid, "Approval Status:", "Approved");
+                            }
+                            else if (reportParams.ApprovedValue == 1)
+                            {
+                                if (reportParams.ApprovedVersion != null)
+                                {
+                                    AddGridRow(summaryGrid, "Image Data Version:", reportParams.ApprovedVersion);
+                                }
+                                if (reportParams.ApprovedUserName != null)
+                                {
+                                    AddGridRow(summaryGrid, "Currently Worked On By:", reportParams.ApprovedUserName);
+                                }
+                                AddGridRow(summaryGrid, "Approval Status:", "Unapproved");
+                            }
                             break;
                         case "ReportNotes":
                             value = GetElementValue(reader);

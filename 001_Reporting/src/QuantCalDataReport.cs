@@ -43,7 +43,7 @@ namespace Reporting
 
         /// <summary>
         /// The title, from BaseName when there are several channels and from GelFileName when there
-        /// is one, the approval rows, and the first general note.
+        /// is one, the approval rows as in the gel report, and the first general note.
         /// </summary>
         private void AddSummary(XDocument experiment)
         {
@@ -61,7 +61,27 @@ namespace Reporting
             {
                 AddResultsGrid(out summaryGrid, "Summary");
             }
-            AddApprovalRows(summaryGrid);
+            if (reportParams.ApprovedValue == 2 && reportParams.ApprovedUserName != "dummy")
+            {
+                AddGridRow(summaryGrid, "Image Data Version:", reportParams.ApprovedVersion);
+                AddGridRow(summaryGrid, "Approval Status:", "Approved");
+                AddGridRow(summaryGrid, "Data Creator:", reportParams.CheckInUser);
+                AddGridRow(summaryGrid, "Date Created:", reportParams.CheckInDate);
+                AddGridRow(summaryGrid, "Approved By:", reportParams.ApprovedUserName);
+                AddGridRow(summaryGrid, "Approval Date:", reportParams.ApprovedDate);
+            }
+            else if (reportParams.ApprovedValue == 2 || reportParams.ApprovedValue == 1)
+            {
+                if (reportParams.ApprovedVersion != null)
+                {
+                    AddGridRow(summaryGrid, "Image Data Version:", reportParams.ApprovedVersion);
+                }
+                if (reportParams.ApprovedValue == 1 && reportParams.ApprovedUserName != null)
+                {
+                    AddGridRow(summaryGrid, "Currently Worked On By:", reportParams.ApprovedUserName);
+                }
+                AddGridRow(summaryGrid, "Approval Status:", reportParams.ApprovedValue == 2 ? "Approved" : "Unapproved");
+            }
 
             XElement notes = experiment.Descendants("ReportNotes").FirstOrDefault();
             if (notes != null && notes.Value.Length > 0)
