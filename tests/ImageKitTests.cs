@@ -100,6 +100,14 @@ namespace CALTADEX.Tests
         }
 
         [Fact]
+        public void SpectraWithTheSameNotchesAreEqual()
+        {
+            Assert.Equal(colorSpectrum_t.simple(Coloris.red), colorSpectrum_t.simple(Coloris.red));
+            Assert.Single(new System.Collections.Generic.HashSet<colorSpectrum_t> { colorSpectrum_t.simple(Coloris.red), colorSpectrum_t.simple(Coloris.red) });
+            Assert.NotEqual(colorSpectrum_t.simple(Coloris.red), colorSpectrum_t.simple(Coloris.green));
+        }
+
+        [Fact]
         public void BinaryImageRowIsOneBytePerPixel()
         {
             Assert.Equal(10, new ImageMemoryBinary(10, 2).WidthStep);

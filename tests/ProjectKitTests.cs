@@ -3,6 +3,7 @@ using System.Xml.Linq;
 using CALTADEX.Kit;
 using CALTADEX.ProjectKit;
 using CALTADEX.ProjectKit.Data;
+using Mono.Data.Sqlite;
 using Xunit;
 
 namespace CALTADEX.Tests
@@ -31,6 +32,7 @@ namespace CALTADEX.Tests
             var ds = (ProjectDataSourceSqliteWrapped)project.dataSource;
             Assert.True(ds.commit());
             ds.close();
+            Assert.False(SqliteProjectFile.create(file));
 
             var back = SqliteProjectFile.open(file);
             var backGel = back.itemWithID(gel.id);
@@ -87,14 +89,16 @@ namespace CALTADEX.Tests
             var file = SqliteProjectFile.createInTemp();
             var raw = new ProjectDataSourceSqlite(file);
             var defaults = new TLDict();
-            defaults["nextid"] = 2;
+            defaults["nextid"] = 4;
             defaults.sub("itemdefaults");
             var old = new XElement("project", new XAttribute("version", "1.0.0.0"),
                 new XElement("defaults", defaults.valueDictXML()),
                 new XElement("items",
                     new XElement("i", new XAttribute("id", 0), new XAttribute("k", "img"), new XAttribute("pref", 1), new XAttribute("c", "#00ff00"),
                         new XElement("rp", new XAttribute("lo", 10), new XAttribute("hi", 900))),
-                    new XElement("i", new XAttribute("id", 1), new XAttribute("k", "bmp"), new XAttribute("w", 64), new XAttribute("h", 32), new XAttribute("t", "gel.tif"))),
+                    new XElement("i", new XAttribute("id", 1), new XAttribute("k", "bmp"), new XAttribute("w", 64), new XAttribute("h", 32), new XAttribute("t", "gel.tif")),
+                    new XElement("i", new XAttribute("id", 2), new XAttribute("k", "img")),
+                    new XElement("i", new XAttribute("id", 3), new XAttribute("k", "bmp"))),
                 new XElement("relations"));
             using (var s = raw.writeStreamForItemFileNamed(-1, "index.xml"))
                 old.Save(s);
@@ -107,9 +111,25 @@ namespace CALTADEX.Tests
             Assert.Equal(1, img["bmpid"]);
             Assert.Equal(64, project.itemWithID(1).defaults["width"]);
             Assert.Equal("gel.tif", project.itemWithID(1).name);
+            Assert.Equal(-1, project.itemWithID(3).defaults["width"]);
             ((ProjectDataSourceSqliteWrapped)project.dataSource).close();
             File.Delete(file);
             File.Delete(Path.ChangeExtension(file, ".bak"));
+        }
+
+        [Fact]
+        public void WriteThatFailsAtFlushIsWrittenByTheNextFlush()
+        {
+            var file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".smp");
+            SqliteConnection.CreateFile(file);
+            var ds = new ProjectDataSourceSqlite(file);
+            using (var w = new StreamWriter(ds.writeStreamForItemFileNamed(0, "data")))
+                w.Write("x");
+            Assert.ThrowsAny<System.Exception>(() => ds.flush());
+            Assert.True(SqliteProjectFile.create(file));
+            ds.flush();
+            Assert.True(new ProjectDataSourceSqlite(file).containsStreamForItemFileNamed(0, "data"));
+            File.Delete(file);
         }
 
         [Fact]

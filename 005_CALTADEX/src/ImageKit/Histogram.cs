@@ -110,9 +110,8 @@ namespace CALTADEX.ImageKit {
 				for (var i = values.Length - 1; i >= 0; i--)
 					if (values[i]!=0)
 						return i;
-				// An empty histogram returns values.Length, one past the last valid bin, while
-				// LowestPixelValue returns 0.
-				return values.Length;
+				// An empty histogram returns 0, as LowestPixelValue does.
+				return 0;
 			}
 		}
 

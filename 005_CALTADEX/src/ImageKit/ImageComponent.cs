@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 namespace CALTADEX.ImageKit 
 {
@@ -17,15 +18,14 @@ namespace CALTADEX.ImageKit
 
 		public override int GetHashCode()
 		{
-			// Combines field hashes. Equal hash codes make Equals true, so distinct components can
-			// compare equal by collision.
+			// Combines field hashes.
 			return range.GetHashCode() ^ imageMemory.GetHashCode() ^ (name ?? "").GetHashCode() ^ colorSpectrum.GetHashCode();
 		}
 
 		public override bool Equals(object obj)
 		{
-			// Equality here compares hash codes only, and a null obj throws.
-			return GetHashCode() == obj.GetHashCode();
+			// Equal when every field is equal; null or another type is not equal.
+			return obj is imageComponent_t o && range.Equals(o.range) && imageMemory == o.imageMemory && name == o.name && colorSpectrum.Equals(o.colorSpectrum);
 		}
 	}
 
@@ -43,14 +43,14 @@ namespace CALTADEX.ImageKit
 
 		public override int GetHashCode()
 		{
-			// The hash comes from the notches array reference, so two spectra with identical
-			// notches in separate arrays differ.
-			return notches.GetHashCode();
+			// The hash comes from the notches' values, so two spectra with identical notches in
+			// separate arrays hash alike.
+			return notches.Aggregate(17, (h, n) => h * 31 + n.GetHashCode());
 		}
 
 		public override bool Equals(object obj)
 		{
-			return GetHashCode() == obj.GetHashCode();
+			return obj is colorSpectrum_t o && notches.SequenceEqual(o.notches);
 		}
 
 		public static colorSpectrum_t simple(Colori a,Colori b)

@@ -42,7 +42,8 @@ namespace CALTADEX.Kit
         {
             
             // Arguments are joined with spaces and a trailing space, without quoting.
-            new Process { StartInfo = new ProcessStartInfo(cmd, args.Aggregate("", (c, n) => c + n + " ")) }.Start();
+            using (var process = new Process { StartInfo = new ProcessStartInfo(cmd, args.Aggregate("", (c, n) => c + n + " ")) })
+                process.Start();
         }
     }
 

@@ -60,9 +60,6 @@ namespace CALTADEX.ProjectKit.Data {
 				foreach (var filedata in all) {
 					string itemName = filedata.Key;
 					byte[] bytes = filedata.Value.bytes;
-					// The entry is marked clean before the database write. If the write throws,
-					// the entry stays clean and those bytes are not written again.
-					filedata.Value.needsWrite = false;
 					//see if the data already exists
 					bool dataAlreadyExists = false;
 					using (var selectCommand = conn.CreateCommand()) {
@@ -89,6 +86,9 @@ namespace CALTADEX.ProjectKit.Data {
 							insertCommand.ExecuteNonQuery();
 						}
 					}
+					// Marked clean only once written, so an entry whose write throws is written by
+					// the next flush.
+					filedata.Value.needsWrite = false;
 				}
 			}
 			// After a flush the whole cache is dropped, clean entries included, so later reads go

@@ -28,11 +28,12 @@ namespace CALTADEX.ProjectKit.Data {
 		}
 
 		/// <summary>
-		/// The finalizer path also calls close. It flushes and closes the wrapper as well.
+		/// Only Dispose flushes and closes the wrapper: the finalizer runs on the finalizer thread and
+		/// touches no managed object.
 		/// </summary>
 		private void dispose(bool disposing) {
 			if (disposing) GC.SuppressFinalize(this);
-			close();
+			if (disposing) close();
 		}
 
 		public void Dispose() {

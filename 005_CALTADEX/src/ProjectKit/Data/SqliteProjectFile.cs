@@ -17,13 +17,14 @@ namespace CALTADEX.ProjectKit.Data {
 	public static class SqliteProjectFile {
 
 		/// <summary>
-		/// Returns false and deletes the file if the table, the index or the flush fails. An
-		/// existing file is kept and reused, but it then fails at CREATE TABLE because the table
-		/// already exists.
+		/// Returns false if the table, the index or the flush fails, and deletes the file only when
+		/// this call made it. An existing file is kept and reused; one that already holds a project
+		/// fails at CREATE TABLE and stays as it was.
 		/// </summary>
 		public static bool create(string filename) {
+			bool existed = File.Exists(filename);
 			//confirm that the file doesn't exist
-			if (!File.Exists(filename)) {
+			if (!existed) {
 				SqliteConnection.CreateFile(filename);
 			}
 
@@ -43,7 +44,7 @@ namespace CALTADEX.ProjectKit.Data {
 				proj.writeIndex();
 				proj.dataSource.flush();
 			} catch {
-				File.Delete(filename); //get rid of a failed file.
+				if (!existed) File.Delete(filename); //get rid of a failed file.
 				return false;
 			}
 			return true;
@@ -164,8 +165,8 @@ namespace CALTADEX.ProjectKit.Data {
 					it["bmpid"] = picid;
 					it["color"] = color;
 				}
-				prefatt.Remove();
-				catt.Remove();
+				prefatt?.Remove();
+				catt?.Remove();
 			}
 
 			//convert bdefs to itemdefaults
@@ -177,9 +178,9 @@ namespace CALTADEX.ProjectKit.Data {
 				int w = watt.getInt(-1);
 				int h = hatt.getInt(-1);
 				string t = tatt.getString("");
-				watt.Remove();
-				hatt.Remove();
-				tatt.Remove();
+				watt?.Remove();
+				hatt?.Remove();
+				tatt?.Remove();
 				// The old "t" text moves to the "n" attribute. A missing "t" gives an empty name.
 				bde.Add(new XAttribute("n", t));
 				it["width"] = w;

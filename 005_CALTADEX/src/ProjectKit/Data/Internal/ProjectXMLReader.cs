@@ -18,14 +18,14 @@ namespace CALTADEX.ProjectKit.Data.Internal {
 			var itemsNode = doc.Descendants("items").FirstOrDefault();
 			var relations = doc.Descendants("relations").FirstOrDefault();
 
-			var nextItem = XMLParsing.getInt(itemsNode.Attribute("next"),0);
+			var nextItem = XMLParsing.getInt(itemsNode?.Attribute("next"),0);
 			project.setNextItemID(nextItem);
 
 			// When no items element exists the next ID falls back to 0.
 			var nitem = itemsNode == null ? 0 : XMLParsing.getInt(itemsNode.Attribute("next"),0);
 			project.setNextItemID(nitem);
 
-			foreach(var itemNode in itemsNode.Elements()) {
+			foreach(var itemNode in itemsNode?.Elements() ?? Enumerable.Empty<XElement>()) {
 				var item = parseProjectItemXML(project,itemNode);
 				// Items whose kind or id is missing or not an integer parse to null and are
 				// skipped, not added.
