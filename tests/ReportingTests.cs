@@ -124,7 +124,8 @@ namespace CALTADEX.Tests
         [Fact]
         public void MwReportComparesEnteredAndCalculatedWeights()
         {
-            var p = Parameters(oneChannel, "ReportType=MW Report", "LaneNumber=1", "Channel=0", "ApprovedValue=1", "ApprovedUserName=alice",
+            // band 1 has an entered weight and none from the curve
+            var p = Parameters(oneChannel.Replace("<MolecularSizeFromCurve>42.5</MolecularSizeFromCurve>", ""), "ReportType=MW Report", "LaneNumber=1", "Channel=0", "ApprovedValue=1", "ApprovedUserName=alice",
                 "BitmapFileNames=" + Bitmap("mw.bmp"));
             var pdf = new MwCurveDataReport(p, logo).CreateReport();
             var text = Text(pdf);
@@ -133,6 +134,7 @@ namespace CALTADEX.Tests
             Assert.Contains("MW Report: gel1.tif, Lane 1", text);
             Assert.Matches(@"Currently Worked On By:\s+alice", text);
             Assert.Matches(@"2\s+20\s+0.200\s+42.000\s+43.500\s+1.500", text);
+            Assert.Matches(@"1\s+10\s+0.100\s+41.000\s+-\s+N/A", text);
         }
 
         [Fact]

@@ -624,12 +624,12 @@ namespace Reporting {
             AddValue(currentRow, bandNumber);
             AddValue(currentRow, position);
             AddValue(currentRow, rf);
-            // When the band has no MolecularSizeFromCurve element, the difference is "N/A". The
-            // entered and calculated columns are filled as shown.
+            // When the band has no MolecularSizeFromCurve element, the calculated column shows "-"
+            // and the difference is "N/A".
             if (mwFromCurve.Length == 0)
             {
-                AddValue(currentRow, "-");
                 AddValue(currentRow, molSize);
+                AddValue(currentRow, "-");
                 AddValue(currentRow, "N/A");
             }
             else
