@@ -84,8 +84,8 @@ namespace CALTADEX
 			private void onDragMove(object sender, MouseEventArgs e)
 			{
 				var pos = e.GetPosition(_coordinateSystemRootElement);
-				var dx = pos.X - _lastPoint.X;
-				var dy = pos.Y - _lastPoint.Y;
+				var dx = pos.X - _mouseDownPoint.X;
+				var dy = pos.Y - _mouseDownPoint.Y;
 				// Five-unit dead zone around the mouse-down point. Once broken it stays broken;
 				// before that no rect change is reported and button events stay unhandled.
 				if (Conv.distanceTo(pos, _mouseDownPoint) > 5.0)
@@ -93,16 +93,20 @@ namespace CALTADEX
 				if (_brokenDeadzone == false)
 					return;
 
-				double x = _rect.X;
-				double y = _rect.Y;
-				double w = _rect.Width;
-				double h = _rect.Height;
+				double x = _startingRect.X;
+				double y = _startingRect.Y;
+				double w = _startingRect.Width;
+				double h = _startingRect.Height;
 				// Moving the left edge shifts x and shrinks width by the same dx, keeping the
-				// right edge fixed: x=10, w=50, dx=5 gives x=15, w=45.
+				// right edge fixed: starting x=10, w=50, dx=5 gives x=15, w=45.
 				if (_dragMask[0]) { x += dx; w -= dx; }
 				if (_dragMask[1]) { y += dy; h -= dy; }
 				if (_dragMask[2]) { w += dx; }
 				if (_dragMask[3]) { h += dy; }
+				// A dragged left or top edge stops at 0 and one unit before the opposite edge,
+				// which stays where it was.
+				if (_dragMask[0] && !_dragMask[2]) { x = Math.Max(0.0, Math.Min(x, _startingRect.Right - 1.0)); w = _startingRect.Right - x; }
+				if (_dragMask[1] && !_dragMask[3]) { y = Math.Max(0.0, Math.Min(y, _startingRect.Bottom - 1.0)); h = _startingRect.Bottom - y; }
 				// Rule: x and y never below 0, width and height never below 1.
 				x = Math.Max(0.0, x);
 				y = Math.Max(0.0, y);
@@ -110,7 +114,8 @@ namespace CALTADEX
 				h = Math.Max(1.0, h);
 				_rect = new Rect(x, y, w, h);
 
-				// Deltas are per event, so the reference point advances on every move.
+				// Deltas are taken from the mouse-down point, so the rect keeps tracking the pointer
+				// after a clamp.
 				_lastPoint = pos;
 
 				_callback(_rect);
@@ -140,12 +145,15 @@ namespace CALTADEX
 				}
 
 				cleanup();
+				// The right-up of this press is still to come: onRMBUp handles it, then unsubscribes.
+				_coordinateSystemRootElement.MouseRightButtonUp += onRMBUp;
 			}
 
 			private void onRMBUp(object sender, MouseButtonEventArgs e)
 			{
 				// Marks the right-up that follows a cancelling right-down as handled.
 				e.Handled = _brokenDeadzone;
+				_coordinateSystemRootElement.MouseRightButtonUp -= onRMBUp;
 			}
 
 			private void cleanup()

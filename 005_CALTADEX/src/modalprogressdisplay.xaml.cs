@@ -52,10 +52,13 @@ namespace CALTADEX
 
 				Action<Action> onui = (fn) => { Task.Factory.StartNew(fn, CancellationToken.None, TaskCreationOptions.None, uischeduler); };
 
-				// This overload closes the dialog itself once doWork returns.
-				wnd.Loaded += (_, __) => { Task.Factory.StartNew(() => { doWork(wnd, onui); onui(() => { wnd.DialogResult = true; }); }, CancellationToken.None, TaskCreationOptions.None, workScheduler); };
+				// This overload closes the dialog itself once doWork returns or throws; what it threw
+				// is thrown again here once the dialog has closed.
+				Exception failure = null;
+				wnd.Loaded += (_, __) => { Task.Factory.StartNew(() => { try { doWork(wnd, onui); } catch (Exception x) { failure = x; } onui(() => { wnd.DialogResult = true; }); }, CancellationToken.None, TaskCreationOptions.None, workScheduler); };
 
 				wnd.ShowDialog();
+				if (failure != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(failure).Throw();
 			}
 
 			public static void track(Action<progress_t> doWork, TaskScheduler workScheduler = null)
@@ -93,10 +96,13 @@ namespace CALTADEX
 					};
 
                 // Work starts only after Loaded, so the dialog is already showing when done sets
-                // DialogResult. With no scheduler given, StartNew runs it on the thread pool.
-                wnd.Loaded += (_, __) => { Task.Factory.StartNew(() => { doWork(prog); }); };
+                // DialogResult. With no scheduler given, it runs on the thread pool. If doWork throws,
+                // the dialog is closed and what it threw is thrown again here.
+                Exception failure = null;
+                wnd.Loaded += (_, __) => { Task.Factory.StartNew(() => { try { doWork(prog); } catch (Exception x) { failure = x; prog.onui(() => { wnd.DialogResult = true; }); } }, CancellationToken.None, TaskCreationOptions.None, workScheduler ?? TaskScheduler.Default); };
 
                 wnd.ShowDialog();
+                if (failure != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(failure).Throw();
             }
 
 			private ModalProgressDisplay()

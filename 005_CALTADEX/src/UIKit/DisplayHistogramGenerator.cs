@@ -48,9 +48,9 @@ namespace CALTADEX.UIKit {
 			var bincount = 0;
 			
 			// Integer division: with nhi = 1000 and n = 101, each display point covers 10
-			// histogram values; a trailing partial bin is dropped. n must be at least 2, and if
-			// nhi is smaller than n - 1 the width is zero and no column point is ever added.
-			var display_bin_width = (int) ((nhi / (n - 1)));
+			// histogram values; a trailing partial bin is dropped. n must be at least 2; when nhi
+			// is smaller than n - 1, each histogram value gets its own point.
+			var display_bin_width = Math.Max(1, (int) ((nhi / (n - 1))));
 			
 			for (int i = 0;i < nhi;i ++) {
 				binmax = Math.Max(histo.GetCountForIndex(i), binmax);

@@ -94,8 +94,12 @@ namespace CALTADEX.UIKit {
 			
 			Cursor = c.cursor;
 			
-			// Handlers are attached on Loaded, so every Loaded event adds another set.
+			// Handlers are attached on the first Loaded only, so loading the view again adds no
+			// second set.
+			var attached = false;
 			Loaded += (ls, le) => {
+				if (attached) return;
+				attached = true;
 				// Shared by all handlers below; non-null means the left button went down and no
 				// click or drag has finished yet.
 				Point? dragStart = default(Point?);

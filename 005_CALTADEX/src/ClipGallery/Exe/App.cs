@@ -29,6 +29,10 @@ namespace CALTADEX.ClipGallery.Exe
                 {
                     Open(dlg.FileName);
                 }
+                else
+                {
+                    Shutdown();
+                }
             }
             else
             {
@@ -74,7 +78,7 @@ namespace CALTADEX.ClipGallery.Exe
                     
                     this.MainWindow = wnd;
                     wnd.ShowDialog();
-                    
+                    dataStream.Dispose();
                 }
                 else
                 {
@@ -110,7 +114,7 @@ namespace CALTADEX.ClipGallery.Exe
 
         private ClipItem ClipFromFile(Gallery g, string infilename)
         {
-            var ask = System.IO.Path.GetExtension(infilename).ToLower().Substring(1);
+            var ask = System.IO.Path.GetExtension(infilename).ToLower().TrimStart('.');
             var title = System.IO.Path.GetFileNameWithoutExtension(infilename);
 
             if ((ask == "png")

@@ -131,8 +131,8 @@ namespace CALTADEX.ClipGallery.Serializers
                 }
 
                 // The extension is added only when the name does not already end with it,
-                // case-insensitively: "report" becomes "report.csv", "report.CSV" is kept.
-                if (!destinationFilename.ToLower().EndsWith(clip.FileExtension.ToLower()))
+                // case-insensitively: "report" and "reportcsv" get ".csv", "report.CSV" is kept.
+                if (!destinationFilename.ToLower().EndsWith("." + clip.FileExtension.ToLower()))
                 {
                     destinationFilename = destinationFilename + "." + clip.FileExtension;
                 }

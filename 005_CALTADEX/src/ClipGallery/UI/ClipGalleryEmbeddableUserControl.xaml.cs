@@ -44,7 +44,8 @@ namespace CALTADEX.ClipGallery.UI
         }
 
         /// <summary>
-        /// Set only by OnShowActionsMenu; Edit uses it, while Export and Delete use the list
+        /// Set only by OnShowActionsMenu. Edit takes the clip its menu belongs to, whether the menu
+        /// was opened by the actions button or by a right-click; Export and Delete use the list
         /// selection.
         /// </summary>
         private ClipItem _focusItem;
@@ -57,7 +58,7 @@ namespace CALTADEX.ClipGallery.UI
 
         private void OnEdit(object sender, RoutedEventArgs e)
         {
-            this.openItem(_focusItem);
+            this.openItem((ClipItem)((FrameworkElement)sender).DataContext);
         }
 
         private void openItem(ClipItem clipItem)

@@ -100,10 +100,10 @@ namespace CALTADEX.UIKit.Controls
                 var row = mouseRow(e);
 
                 // Rows 0..row inclusive above, and row..numItems-1 below; a right-click under the
-                // last row makes the count for Select Below negative.
+                // last row selects every row above and none below.
                 object[] items = { 
-                    TLMenuItem.Make("Select Above", () => c.didSelectItems?.Invoke(Enumerable.Range(0, row+1).Select(i => c.itemForRow(i)).ToArray())),
-                    TLMenuItem.Make("Select Below", () => c.didSelectItems?.Invoke(Enumerable.Range(row,c.numItems-row).Select(i => c.itemForRow(i)).ToArray()))
+                    TLMenuItem.Make("Select Above", () => c.didSelectItems?.Invoke(Enumerable.Range(0, Math.Min(row+1, c.numItems)).Select(i => c.itemForRow(i)).ToArray())),
+                    TLMenuItem.Make("Select Below", () => c.didSelectItems?.Invoke(Enumerable.Range(row,Math.Max(0, c.numItems-row)).Select(i => c.itemForRow(i)).ToArray()))
                         };
                 TLMenu.show(items);
             };
@@ -145,8 +145,8 @@ namespace CALTADEX.UIKit.Controls
 
             var firstVisibleRow = (int)Math.Floor(top / c.rowHeight);
             // Capped at numItems so empty space below the last row is not drawn; a partly visible
-            // last row is dropped by the floor.
-            var lastVisibleRow = (int)Math.Min(c.numItems, Math.Floor(bottom / c.rowHeight));
+            // bottom row is kept by the ceiling.
+            var lastVisibleRow = (int)Math.Min(c.numItems, Math.Ceiling(bottom / c.rowHeight));
 
             var bkg = new SolidColorBrush(TLStyle.tlSelectionTransColor);
             var alternateBkg = new SolidColorBrush(System.Windows.Media.Color.FromArgb(8,0,0,0));
