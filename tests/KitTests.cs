@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using CALTADEX.ImageKit;
 using CALTADEX.Kit;
+using CALTADEX.Kit.Deprecated;
 using Xunit;
 
 namespace CALTADEX.Tests
@@ -94,6 +95,36 @@ namespace CALTADEX.Tests
             Assert.Equal(1, c[1].index);
             c.sync(null);
             Assert.Empty(c);
+        }
+
+        [Fact]
+        public void SerialQueueRunsEveryActionOneAtATime()
+        {
+            // two threads enqueue at once on an idle queue, many times over
+            var overlapped = false;
+            var done = 0;
+            for (var trial = 0; trial < 500; trial++)
+            {
+                var q = new TLSerialQueue(new TLThread());
+                var running = 0;
+                Action work = () =>
+                {
+                    if (System.Threading.Interlocked.Increment(ref running) > 1) overlapped = true;
+                    System.Threading.Thread.SpinWait(20000);
+                    System.Threading.Interlocked.Decrement(ref running);
+                    System.Threading.Interlocked.Increment(ref done);
+                };
+                using (var barrier = new System.Threading.Barrier(2))
+                {
+                    var other = System.Threading.Tasks.Task.Run(() => { barrier.SignalAndWait(); q.enqueue(work); });
+                    barrier.SignalAndWait();
+                    q.enqueue(work);
+                    other.Wait();
+                }
+            }
+            System.Threading.SpinWait.SpinUntil(() => System.Threading.Volatile.Read(ref done) == 1000, 5000);
+            Assert.False(overlapped);
+            Assert.Equal(1000, done);
         }
     }
 }

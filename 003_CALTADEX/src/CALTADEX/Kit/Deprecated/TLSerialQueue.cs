@@ -31,18 +31,30 @@ namespace CALTADEX.Kit.Deprecated
         private void start()
         {
             // A new run is only started when there is none or the last one has finished; statuses
-            // after WaitingForChildrenToComplete are RanToCompletion, Canceled and Faulted.
+            // after WaitingForChildrenToComplete are RanToCompletion, Canceled and Faulted. The
+            // check and the start are made under the lock, so two callers never start two runs.
+            lock (_q)
             if (_process == null ||
                 _process.Status > (System.Threading.Tasks.TaskStatus.WaitingForChildrenToComplete))
                 _process = _thread.DispatchAsync(() =>
                 {
                     // Drains everything queued, including items added while the loop runs. An
-                    // action that throws faults the run and ends the loop early.
-                    while (_q.TryDequeue(out var action))
+                    // action that throws faults the run and ends the loop early. The run finds the
+                    // queue empty and ends under the lock, so an action enqueued meanwhile starts a
+                    // new run.
+                    while (true)
                     {
+                        Action action;
+                        lock (_q)
+                        {
+                            if (!_q.TryDequeue(out action))
+                            {
+                                _process = null;
+                                return;
+                            }
+                        }
                         action();
                     }
-                    _process = null;
                 });
         }
     }
