@@ -47,6 +47,9 @@ namespace CALTADEX {
 		/// gives 40, or (255-200)/5 = 11 when inverted.
 		/// </summary>
 		public static ZFunc DefaultZFunc(BitmapSource image, bool invert=false) {
+			// An image of fewer than 8 bits per pixel (a 1-, 2- or 4-bit palette) is read as 8-bit
+			// grey, so that each pixel has a byte of its own.
+			if (image.Format.BitsPerPixel < 8) image = new FormatConvertedBitmap(image, PixelFormats.Gray8, null, 0);
 			int channels = image.Format.BitsPerPixel / 8;
 			
 			var data = new byte[image.PixelWidth*image.PixelHeight*channels];
