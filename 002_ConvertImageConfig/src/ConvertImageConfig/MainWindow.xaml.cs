@@ -70,12 +70,19 @@ namespace ConvertImageConfig {
             if (File.Exists(tempFile)) { File.Delete(tempFile); }
             // Blocks the UI thread until ConvertImage.exe exits, so the output is complete before
             // it is read below.
-            Process.Start(
+            using (var converter = Process.Start(
                 new ProcessStartInfo() {
                     FileName = self,
                     Arguments = $"\"{_previewFile}\" \"{tempFile}\" \"-1\""
                 }
-            ).WaitForExit();
+            )) {
+                converter.WaitForExit();
+                // A run that fails or writes nothing leaves no preview to read: say so instead.
+                if (converter.ExitCode != 0 || !File.Exists(tempFile)) {
+                    MessageBox.Show("ConvertImage.exe could not convert " + _previewFile);
+                    return;
+                }
+            }
             var im = CALTADEX.ImageKit.ImageIO.read(tempFile);
             var bitmapSrc = CALTADEX.UIKit.ImageMemoryRenderer.bitmapSource(
                 im.Width, im.Height,
