@@ -1,5 +1,5 @@
 // Stand-in for the Siberix report library's Siberix.Graphics namespace: fonts, brushes, pens and
-// images as 001_Reporting uses them. Not the vendor's code; see README.
+// images as Reporting.exe uses them. Not the vendor's code; see README.
 using System;
 
 namespace Siberix.Graphics

@@ -1,5 +1,5 @@
 // Stand-in for the Siberix report library's Siberix.Report namespaces, written from what
-// 001_Reporting calls: a report of A4 sections holding text, grids, images, gaps and page breaks,
+// Reporting.exe calls: a report of A4 sections holding text, grids, images, gaps and page breaks,
 // with a repeating page header, page numbers and stationery (the watermark). Publish lays the
 // report out and writes the PDF through MigraDocCore. Not the vendor's code; see README.
 // MigraDoc cannot turn text by any angle, so stationery text is written level.

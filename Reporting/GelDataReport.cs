@@ -72,19 +72,19 @@ namespace Reporting
             // Insert a gap into the section
             AddGap();
 
-            Siberix.Report.Text.IText lanetableIMT = section.AddText();
-            lanetableIMT.Style = DataReport.subTitleStyle;
+            Siberix.Report.Text.IText laneTableTitle = section.AddText();
+            laneTableTitle.Style = DataReport.subTitleStyle;
             // One channel gets a plain title. Several channels get a numbered title for each
             // table, and tables 2 to 4 exist only up to numberChannels. ReadLane relies on this
             // when it moves rows into those grids.
             if (numberChannels > 1)
             {
-                lanetableIMT.AddContent(string.Format(CultureInfo.InvariantCulture, 
+                laneTableTitle.AddContent(string.Format(CultureInfo.InvariantCulture, 
                     Reporting.Properties.Resources.LaneTableChannelTitle, 1));
             }
             else
             {
-                lanetableIMT.AddContent(Reporting.Properties.Resources.LaneTableTitle);
+                laneTableTitle.AddContent(Reporting.Properties.Resources.LaneTableTitle);
             }
             AddIndividualLaneTable(out laneTableGrid1);
 
@@ -92,9 +92,9 @@ namespace Reporting
             if (numberChannels > 1)
             {
                 AddGap();
-                Siberix.Report.Text.IText lanetableIMT2 = section.AddText();
-                lanetableIMT2.Style = DataReport.subTitleStyle;
-                lanetableIMT2.AddContent(string.Format(CultureInfo.InvariantCulture, 
+                Siberix.Report.Text.IText laneTableTitle2 = section.AddText();
+                laneTableTitle2.Style = DataReport.subTitleStyle;
+                laneTableTitle2.AddContent(string.Format(CultureInfo.InvariantCulture, 
                     Reporting.Properties.Resources.LaneTableChannelTitle,2));
                 AddIndividualLaneTable(out laneTableGrid2);
             }
@@ -102,9 +102,9 @@ namespace Reporting
             if (numberChannels > 2)
             {
                 AddGap();
-                Siberix.Report.Text.IText lanetableIMT3 = section.AddText();
-                lanetableIMT3.Style = DataReport.subTitleStyle;
-                lanetableIMT3.AddContent(string.Format(CultureInfo.InvariantCulture, 
+                Siberix.Report.Text.IText laneTableTitle3 = section.AddText();
+                laneTableTitle3.Style = DataReport.subTitleStyle;
+                laneTableTitle3.AddContent(string.Format(CultureInfo.InvariantCulture, 
                     Reporting.Properties.Resources.LaneTableChannelTitle, 3));
                 AddIndividualLaneTable(out laneTableGrid3);
             }
@@ -112,9 +112,9 @@ namespace Reporting
             if (numberChannels > 3)
             {
                 AddGap();
-                Siberix.Report.Text.IText lanetableIMT4 = section.AddText();
-                lanetableIMT4.Style = DataReport.subTitleStyle;
-                lanetableIMT4.AddContent(string.Format(CultureInfo.InvariantCulture, 
+                Siberix.Report.Text.IText laneTableTitle4 = section.AddText();
+                laneTableTitle4.Style = DataReport.subTitleStyle;
+                laneTableTitle4.AddContent(string.Format(CultureInfo.InvariantCulture, 
                     Reporting.Properties.Resources.LaneTableChannelTitle, 4));
                 AddIndividualLaneTable(out laneTableGrid4);
             }
@@ -145,8 +145,8 @@ namespace Reporting
             AddGap();
 
             // Title
-            Siberix.Report.Text.IText titleIMT = section.AddText();
-            titleIMT.Style = DataReport.titleStyle;
+            Siberix.Report.Text.IText titleText = section.AddText();
+            titleText.Style = DataReport.titleStyle;
 
             // summaryGrid is created only when ApprovedValue is 1 or 2. For any other value, no
             // summary rows are built from the approval fields.
@@ -216,12 +216,12 @@ namespace Reporting
                             {
                                 case "BaseName":    // Extract the filename
                                     if (numberChannels > 1)
-                                        titleIMT.AddContent(string.Format(CultureInfo.InvariantCulture, 
+                                        titleText.AddContent(string.Format(CultureInfo.InvariantCulture, 
                                             Reporting.Properties.Resources.GelDataReportTitleForDS, GetElementValue(reader)));
                                     break;
                                 case "GelFileName":    // Extract the filename
                                     if (numberChannels < 2)
-                                        titleIMT.AddContent(string.Format(CultureInfo.InvariantCulture, 
+                                        titleText.AddContent(string.Format(CultureInfo.InvariantCulture, 
                                             Reporting.Properties.Resources.GelDataReportTitle, GetElementValue(reader)));
                                     break;
                                 case "ReportNotes":    // Extract the Report Notes and put in summary table

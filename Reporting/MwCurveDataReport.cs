@@ -568,7 +568,7 @@ namespace Reporting {
         /// <param name="reader">The XML file stream.</param>
         private void ReadBand(XmlTextReader reader)
         {
-            double number = 0;
+            double enteredMolSize = 0;
             double molSizeFromCurve = 0;
             string bandNumber = string.Empty;
             string position = string.Empty;
@@ -591,22 +591,22 @@ namespace Reporting {
                             position = GetElementValue(reader);
                             break;
                         case "Rf":
-                            double number2 = Convert.ToDouble(GetElementValue(reader), CultureInfo.InvariantCulture);
-                            rf = number2.ToString("#0.000", CultureInfo.CurrentCulture);
+                            double rfNumber = Convert.ToDouble(GetElementValue(reader), CultureInfo.InvariantCulture);
+                            rf = rfNumber.ToString("#0.000", CultureInfo.CurrentCulture);
                             break;
                         case "MolecularSize":
-                            number = Convert.ToDouble(GetElementValue(reader), CultureInfo.InvariantCulture);
-                            if (number >= 0)
+                            enteredMolSize = Convert.ToDouble(GetElementValue(reader), CultureInfo.InvariantCulture);
+                            if (enteredMolSize >= 0)
                             {
-                                molSize = number.ToString("#0.000", CultureInfo.CurrentCulture);
+                                molSize = enteredMolSize.ToString("#0.000", CultureInfo.CurrentCulture);
                             }
                             else
                             {
                                 // A negative stored size means no weight was entered. It is shown
-                                // as "-", and number is reset to 0 so the difference column shows
+                                // as "-", and enteredMolSize is reset to 0 so the difference column shows
                                 // "N/A".
                                 molSize = "-";
-                                number = 0;
+                                enteredMolSize = 0;
                             }
                             break;
                         case "MolecularSizeFromCurve":
@@ -636,7 +636,7 @@ namespace Reporting {
             {
                 AddValue(currentRow, molSize);
                 AddValue(currentRow, mwFromCurve);
-                if (number == 0)
+                if (enteredMolSize == 0)
                 {
                     AddValue(currentRow, "N/A");
                 }
@@ -644,7 +644,7 @@ namespace Reporting {
                 {
                     // Curve value minus entered value. For example, 45.2 from the curve and 44.0
                     // entered gives "1.200".
-                    double difference = molSizeFromCurve - number;
+                    double difference = molSizeFromCurve - enteredMolSize;
                     AddValue(currentRow, difference.ToString("#0.000", CultureInfo.CurrentCulture));
                 }
             }
