@@ -67,11 +67,10 @@ namespace CALTADEX.Tests
             Assert.Equal(65535 - 60000, ImageIO.read(Convert(bright)).GetPixelValueS(0, 0));
             Assert.Equal(65535 - 60000, ImageIO.read(Convert(dark)).GetPixelValueS(0, 4));
 
-            ConverterConfig.interp = interp_t.none;
+            ConverterConfig.interp = interp_t.NEVER;
             Assert.Equal(60000, ImageIO.read(Convert(bright)).GetPixelValueS(0, 0));
 
-            ConverterConfig.interp = interp_t.negative;
-            Assert.Equal(interp_t.AUTO, ConverterConfig.interp);
+            ConverterConfig.interp = interp_t.AUTO;
             var converted = ImageIO.read(Convert(bright));
             Assert.Equal(65535 - 60000, converted.GetPixelValueS(0, 0));
             Assert.Equal(65535 - 1000, converted.GetPixelValueS(0, 4));
@@ -97,7 +96,7 @@ namespace CALTADEX.Tests
             using (var tif = Tiff.Open(grey, "r"))
                 Assert.Equal(1, tif.NumberOfDirectories());
 
-            ConverterConfig.rgb = rgb_t.pseudo;
+            ConverterConfig.rgb = rgb_t.YES;
             var planes = Convert(png);
             Assert.Equal(200, ImageIO.read(planes).GetPixelValueS(1, 1));
             using (var tif = Tiff.Open(planes, "r"))

@@ -3,7 +3,7 @@ using CALTADEX.Kit;
 namespace ConvertImage
 {
     /// <summary>
-    /// Whether the converter inverts an image. Each policy has two names.
+    /// Whether the converter inverts an image.
     /// </summary>
     public enum interp_t
     {
@@ -11,13 +11,10 @@ namespace ConvertImage
         AUTO,
         ALWAYS,
         NEVER,
-        negative = AUTO,
-        invert = ALWAYS,
-        none = NEVER,
     }
 
     /// <summary>
-    /// What the converter makes of a colour image. Each policy has two names.
+    /// What the converter makes of a colour image.
     /// </summary>
     public enum rgb_t
     {
@@ -25,8 +22,6 @@ namespace ConvertImage
         NO,
         /// <summary>One grey plane per colour channel.</summary>
         YES,
-        none = NO,
-        pseudo = YES,
     }
 
     /// <summary>

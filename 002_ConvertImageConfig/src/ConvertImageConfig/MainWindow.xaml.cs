@@ -32,15 +32,15 @@ namespace ConvertImageConfig {
 
         public IEnumerable<interp_t> invertOptions =>
             new[] {
-                interp_t.none,
-                interp_t.invert,
-                interp_t.negative
+                interp_t.NEVER,
+                interp_t.ALWAYS,
+                interp_t.AUTO
             };
 
         public IEnumerable<rgb_t> rgbOptions =>
             new[] {
-                rgb_t.none,
-                rgb_t.pseudo
+                rgb_t.NO,
+                rgb_t.YES
             };
 
         public static readonly NameConverter nameConverter = new NameConverter();
@@ -59,7 +59,7 @@ namespace ConvertImageConfig {
 
         void updatePreview() {
             // ConvertImage.exe must sit in the same folder as this assembly.
-            var self = Path.Combine(
+            var converterPath = Path.Combine(
                 Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location),
                 "ConvertImage.exe"
             );
@@ -72,7 +72,7 @@ namespace ConvertImageConfig {
             // it is read below.
             using (var converter = Process.Start(
                 new ProcessStartInfo() {
-                    FileName = self,
+                    FileName = converterPath,
                     Arguments = $"\"{_previewFile}\" \"{tempFile}\" \"-1\""
                 }
             )) {
