@@ -62,7 +62,7 @@ namespace CALTADEX.Kit
         /// <summary>
         /// does a rectangle contain the co-ordinate 
         /// </summary>
-        public static bool contains(this Recti r, Pointi p) => contains(r, (double)p.x, p.y);
+        public static bool contains(this Recti r, Pointi p) => contains(r, p.x, p.y);
 
         public static bool contains(this Recti r, Pointd p) => contains(r, p.x, p.y);
 
@@ -197,7 +197,7 @@ namespace CALTADEX.Kit
         /// <summary>
         /// XOR makes mirrored values collide, such as (1,2,0,0) and (2,1,0,0).
         /// </summary>
-        public override int GetHashCode() => (int)x ^ (int)y ^ (int)width ^ (int)height;
+        public override int GetHashCode() => x ^ y ^ width ^ height;
 
         public static bool operator ==(Recti a, Recti b) => a.Equals(b);
         public static bool operator !=(Recti a, Recti b) => !a.Equals(b);
@@ -281,7 +281,7 @@ namespace CALTADEX.Kit
             var p = (Pointi)obj;
             return x == p.x && y == p.y;
         }
-        public override int GetHashCode() => (int)x ^ (int)y;
+        public override int GetHashCode() => x ^ y;
 
         public static bool operator ==(Pointi a, Pointi b) => a.Equals(b);
         public static bool operator !=(Pointi a, Pointi b) => !a.Equals(b);
