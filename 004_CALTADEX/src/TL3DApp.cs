@@ -19,19 +19,19 @@ namespace CALTADEX {
 		/// int.TryParse accepts spaces around each. Any other count or a non-integer part gives
 		/// Recti.zero.
 		/// </summary>
-		public static CALTADEX.Kit.Recti Int32RectFromString(string s) {
+		public static CALTADEX.Kit.Recti RectiFromString(string s) {
 			var parts = s.Split(new char[]{','});
 			if(parts.Length != 4) {
 				return CALTADEX.Kit.Recti.zero;
 			}
-			int minx, miny, maxx, maxy;
-			if(!int.TryParse(parts[0], out minx) ||
-				!int.TryParse(parts[1], out miny)||
-				!int.TryParse(parts[2], out maxx) ||
-				!int.TryParse(parts[3], out maxy)) {
+			int x, y, width, height;
+			if(!int.TryParse(parts[0], out x) ||
+				!int.TryParse(parts[1], out y)||
+				!int.TryParse(parts[2], out width) ||
+				!int.TryParse(parts[3], out height)) {
 				return CALTADEX.Kit.Recti.zero;
 			}
-			return new CALTADEX.Kit.Recti(minx, miny, maxx, maxy);
+			return new CALTADEX.Kit.Recti(x, y, width, height);
 		}
 
 		private void OnStartup(Object sender, StartupEventArgs evargs) {
@@ -73,14 +73,14 @@ namespace CALTADEX {
 				// (372, 172, 256, 256).
 				Size roiSize = new Size(Math.Min(img.PixelWidth, 256), Math.Min(img.PixelHeight, 256));
 				CALTADEX.Kit.Recti roi = new CALTADEX.Kit.Recti(
-					(int)((double)img.PixelWidth/2.0 - roiSize.Width/2.0),
-					(int)((double)img.PixelHeight/2.0 - roiSize.Height/2.0),
-					(int)(roiSize.Width),
-					(int)(roiSize.Height)
+					(int)(img.PixelWidth/2.0 - roiSize.Width/2.0),
+					(int)(img.PixelHeight/2.0 - roiSize.Height/2.0),
+					(int)roiSize.Width,
+					(int)roiSize.Height
 				);
 
 				if(args.containsKey("roi")) {
-					CALTADEX.Kit.Recti parsedRoi = TL3DApp.Int32RectFromString(args.value("roi", null));
+					CALTADEX.Kit.Recti parsedRoi = TL3DApp.RectiFromString(args.value("roi", null));
 					// A roi option replaces the default only when the parsed width and height are
 					// positive.
 					if(parsedRoi.width > 0 && parsedRoi.height > 0) {
@@ -154,9 +154,9 @@ namespace CALTADEX {
 		/// <summary>
 		/// Shutdown does not end the calling method, so callers return right after.
 		/// </summary>
-		private void Die(string p, int exitcode) {
-			Trace.WriteLine(p);
-			MessageBox.Show(p, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+		private void Die(string message, int exitcode) {
+			Trace.WriteLine(message);
+			MessageBox.Show(message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
 
 			Shutdown(exitcode);
 		}

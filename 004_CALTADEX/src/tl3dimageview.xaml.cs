@@ -63,9 +63,9 @@ namespace CALTADEX {
 
 			if( invert ) {
 				// The lambdas keep the copied buffer, so the source bitmap is not read again.
-				return (xx, yy) => (double)(255 - data[yy*(w*channels) + xx*channels])/5.0;
+				return (xx, yy) => (255 - data[yy*(w*channels) + xx*channels])/5.0;
 			}
-			return (xx, yy) => (double)data[yy*(w*channels) + xx*channels]/5.0;
+			return (xx, yy) => data[yy*(w*channels) + xx*channels]/5.0;
 		}
 
 		/// <summary>
@@ -90,8 +90,8 @@ namespace CALTADEX {
 				for(int xx=0 ; xx<w ; ++xx) {
 					double z = zfunc(xx, yy);
 					mesh.Positions.Add(new Point3D(
-						(double)xx,
-						-(double)yy,
+						xx,
+						-yy,
 						z
 					));
 					mesh.TextureCoordinates.Add(new Point(
@@ -134,61 +134,61 @@ namespace CALTADEX {
 				z0 = zfunc(x, 0);
 				z1 = zfunc(x+1, 0);
 
-				mesh.Positions.Add(new Point3D((double)x+1.0, 0.0, z1));
-				mesh.Positions.Add(new Point3D((double)x+1.0, 0.0, 0.0));
-				mesh.Positions.Add(new Point3D((double)x, 0.0, 0.0));
+				mesh.Positions.Add(new Point3D(x+1.0, 0.0, z1));
+				mesh.Positions.Add(new Point3D(x+1.0, 0.0, 0.0));
+				mesh.Positions.Add(new Point3D(x, 0.0, 0.0));
 
-				mesh.Positions.Add(new Point3D((double)x, 0.0, 0.0));
-				mesh.Positions.Add(new Point3D((double)x, 0.0, z0));
-				mesh.Positions.Add(new Point3D((double)x+1.0, 0.0, z1));
+				mesh.Positions.Add(new Point3D(x, 0.0, 0.0));
+				mesh.Positions.Add(new Point3D(x, 0.0, z0));
+				mesh.Positions.Add(new Point3D(x+1.0, 0.0, z1));
 			}
 			// -y row edge
 			for(int x=0 ; x<w-1 ; ++x) {
 				z0 = zfunc(x, h-1);
 				z1 = zfunc(x+1, h-1);
 
-				mesh.Positions.Add(new Point3D((double)x, (double)-(h-1), 0.0));
-				mesh.Positions.Add(new Point3D((double)x+1.0, (double)-(h-1), 0.0));
-				mesh.Positions.Add(new Point3D((double)x+1.0, (double)-(h-1), z1));
+				mesh.Positions.Add(new Point3D(x, -(h-1), 0.0));
+				mesh.Positions.Add(new Point3D(x+1.0, -(h-1), 0.0));
+				mesh.Positions.Add(new Point3D(x+1.0, -(h-1), z1));
 
-				mesh.Positions.Add(new Point3D((double)x+1.0, (double)-(h-1), z1));
-				mesh.Positions.Add(new Point3D((double)x, (double)-(h-1), z0));
-				mesh.Positions.Add(new Point3D((double)x, (double)-(h-1), 0.0));
+				mesh.Positions.Add(new Point3D(x+1.0, -(h-1), z1));
+				mesh.Positions.Add(new Point3D(x, -(h-1), z0));
+				mesh.Positions.Add(new Point3D(x, -(h-1), 0.0));
 			}
 			// -x column edge
 			for(int y=0 ; y<h-1 ; ++y) {
 				z0 = zfunc(0, y);
 				z1 = zfunc(0, y+1);
 
-				mesh.Positions.Add(new Point3D(0.0, (double)-(y), 0.0));
-				mesh.Positions.Add(new Point3D(0.0, (double)-(y+1), 0.0));
-				mesh.Positions.Add(new Point3D(0.0, (double)-(y+1), z1));
+				mesh.Positions.Add(new Point3D(0.0, -y, 0.0));
+				mesh.Positions.Add(new Point3D(0.0, -(y+1), 0.0));
+				mesh.Positions.Add(new Point3D(0.0, -(y+1), z1));
 
-				mesh.Positions.Add(new Point3D(0.0, (double)-(y+1), z1));
-				mesh.Positions.Add(new Point3D(0.0, (double)-(y), z0));
-				mesh.Positions.Add(new Point3D(0.0, (double)-(y), 0.0));
+				mesh.Positions.Add(new Point3D(0.0, -(y+1), z1));
+				mesh.Positions.Add(new Point3D(0.0, -y, z0));
+				mesh.Positions.Add(new Point3D(0.0, -y, 0.0));
 			}
 			// +x column edge
 			for(int y=0 ; y<h-1 ; ++y) {
 				z0 = zfunc(w-1, y);
 				z1 = zfunc(w-1, y+1);
 
-				mesh.Positions.Add(new Point3D((double)(w-1), (double)-(y+1), z1));
-				mesh.Positions.Add(new Point3D((double)(w-1), (double)-(y+1), 0.0));
-				mesh.Positions.Add(new Point3D((double)(w-1), (double)-y, 0.0));
+				mesh.Positions.Add(new Point3D(w-1, -(y+1), z1));
+				mesh.Positions.Add(new Point3D(w-1, -(y+1), 0.0));
+				mesh.Positions.Add(new Point3D(w-1, -y, 0.0));
 
-				mesh.Positions.Add(new Point3D((double)(w-1), (double)-y, 0.0));
-				mesh.Positions.Add(new Point3D((double)(w-1), (double)-y, z0));
-				mesh.Positions.Add(new Point3D((double)(w-1), (double)-(y+1), z1));
+				mesh.Positions.Add(new Point3D(w-1, -y, 0.0));
+				mesh.Positions.Add(new Point3D(w-1, -y, z0));
+				mesh.Positions.Add(new Point3D(w-1, -(y+1), z1));
 			}
 			// Bottom face
-			mesh.Positions.Add(new Point3D((double)(w-1), -(double)(h-1), 0.0));
-			mesh.Positions.Add(new Point3D(0.0, -(double)(h-1), 0.0));
+			mesh.Positions.Add(new Point3D(w-1, -(h-1), 0.0));
+			mesh.Positions.Add(new Point3D(0.0, -(h-1), 0.0));
 			mesh.Positions.Add(new Point3D(0.0, 0.0, 0.0));
 
 			mesh.Positions.Add(new Point3D(0.0, 0.0, 0.0));
-			mesh.Positions.Add(new Point3D((double)(w-1), 0.0, 0.0));
-			mesh.Positions.Add(new Point3D((double)(w-1), -(double)(h-1), 0.0));
+			mesh.Positions.Add(new Point3D(w-1, 0.0, 0.0));
+			mesh.Positions.Add(new Point3D(w-1, -(h-1), 0.0));
 
 			mesh.Freeze();
 
