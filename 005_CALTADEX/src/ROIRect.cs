@@ -135,7 +135,7 @@ namespace CALTADEX
 				return str.Trim();
 			}
 
-			internal static ROIRect ig(string rs)
+			internal static ROIRect parseLine(string rs)
 			{
 				// Reads one roiRectStr line. Only the exact prefix "ROI Ellipse" yields an
 				// ellipse; any other prefix gives a rectangle.
@@ -159,7 +159,7 @@ namespace CALTADEX
 			{
 				// Splits on '\n' only. Null input gives an empty array, and lines that fail to
 				// parse are dropped.
-				return s?.Split(new char[] { '\n' })?.Where(x => x.Length > 0)?.Select(x => ig(x))?.Where(x => x != null)?.ToArray() ?? new ROIRect[] { };
+				return s?.Split(new char[] { '\n' })?.Where(x => x.Length > 0)?.Select(x => parseLine(x))?.Where(x => x != null)?.ToArray() ?? new ROIRect[] { };
 			}
 		}
 	}

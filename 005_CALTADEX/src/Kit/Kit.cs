@@ -87,10 +87,10 @@ namespace CALTADEX.Kit {
 		public string workingFilePath { get { return _workingFilename; } }
 
 		public static bool fileIsInsideTempFolder(string p) {
-			var z = System.IO.Path.GetTempPath();
+			var tempPath = System.IO.Path.GetTempPath();
 			// Case-insensitive prefix match against the user temp path; a file in a sibling folder
 			// whose name merely starts with the same text also matches.
-			return p.ToLower().StartsWith(z.ToLower());
+			return p.ToLower().StartsWith(tempPath.ToLower());
 		}
 
 	public void backup() {

@@ -114,25 +114,25 @@ namespace CALTADEX.ClipGallery.Exe
 
         private ClipItem ClipFromFile(Gallery g, string infilename)
         {
-            var ask = System.IO.Path.GetExtension(infilename).ToLower().TrimStart('.');
+            var fileExtension = System.IO.Path.GetExtension(infilename).ToLower().TrimStart('.');
             var title = System.IO.Path.GetFileNameWithoutExtension(infilename);
 
-            if ((ask == "png")
-                ||(ask == "jpg")
-                ||(ask == "jpeg")
-                ||(ask == "bmp")
-                ||(ask == "tif")
-                ||(ask == "gif")
-                ||(ask == "tiff"))
+            if ((fileExtension == "png")
+                ||(fileExtension == "jpg")
+                ||(fileExtension == "jpeg")
+                ||(fileExtension == "bmp")
+                ||(fileExtension == "tif")
+                ||(fileExtension == "gif")
+                ||(fileExtension == "tiff"))
             {
-                return g.MakeClipItem(title, ask, "IMG");
+                return g.MakeClipItem(title, fileExtension, "IMG");
             }
-            else if (ask == "csv")
+            else if (fileExtension == "csv")
             {
-                return g.MakeClipItem(title, ask, "CSV");
+                return g.MakeClipItem(title, fileExtension, "CSV");
             }
 
-            return g.MakeClipItem(title, ask, "DNA");
+            return g.MakeClipItem(title, fileExtension, "DNA");
 
 
         }

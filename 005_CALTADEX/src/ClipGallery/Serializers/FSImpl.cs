@@ -13,9 +13,9 @@ namespace CALTADEX.ClipGallery.Serializers
     {
         private String _folder;
 
-        public FSImpl(string fodler)
+        public FSImpl(string folder)
         {
-            _folder = fodler;
+            _folder = folder;
         }
 
         public string folder
